@@ -78,8 +78,11 @@ namespace TakeoffProtocolLauncher
             if( hWnd != IntPtr.Zero )
             {
                 // 9 restores a minimised window; SetForegroundWindow alone would leave it
-                // minimised.
-                WindowHelper.ShowWindow(hWnd, 9);
+                // minimised. Only a minimised one is restored, as 9 un-maximises a maximised one.
+                if( WindowHelper.IsIconic(hWnd) )
+                {
+                    WindowHelper.ShowWindow(hWnd, 9);
+                }
                 WindowHelper.SetForegroundWindow(hWnd);
             }
         }
@@ -131,11 +134,11 @@ namespace TakeoffProtocolLauncher
         private static void OpenTakeoff()
         {
             // The launcher file is looked up next to this executable; if it is missing nothing is
-            // started and the splash keeps polling.
+            // started and the process exits, which also ends the splash's polling.
             string fileName= Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TAKEOFF_FILE_NAME);
             if(!File.Exists(fileName))
             {
-                return;
+                Environment.Exit(1);
             }
 
             var process = new Process {

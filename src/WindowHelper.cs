@@ -21,6 +21,9 @@ namespace TakeoffProtocolLauncher
         [DllImport("user32.dll", EntryPoint = "ShowWindow")]
         public static extern bool ShowWindow(System.IntPtr hWnd, int nCmdShow);
 
+        [DllImport("user32.dll", EntryPoint = "IsIconic")]
+        public static extern bool IsIconic(System.IntPtr hWnd);
+
         /// <summary>
         /// Returns the first window whose title starts with windowTitle; a processId of 0 skips the
         /// owner check. Returns IntPtr.Zero when nothing matches.
