@@ -10,7 +10,7 @@ namespace TakeoffProtocolLauncher
         private static extern int EnumWindows(EnumWindowsCallbackDelegate callback, System.IntPtr lParam);
 
         [DllImport("User32.Dll", EntryPoint = "GetWindowText")]
-        private static extern void GetWindowText(int h, StringBuilder s, int nMaxCount);
+        private static extern void GetWindowText(System.IntPtr hWnd, StringBuilder lpString, int nMaxCount);
 
         [DllImport("user32.dll", EntryPoint = "GetWindowThreadProcessId", SetLastError = true)]
         private static extern uint GetWindowThreadProcessId(System.IntPtr hWnd, out uint lpdwProcessId);
@@ -51,7 +51,7 @@ namespace TakeoffProtocolLauncher
                 var title = new StringBuilder(1024);
                 // GetWindowText fills the buffer but does not set its Length, so Length here need
                 // not reflect the title that was read.
-                GetWindowText((int)hwnd, title, title.Capacity);
+                GetWindowText(hwnd, title, title.Capacity);
                 if(title.Length != 0 && title.ToString().StartsWith(windowTitle)) {
                     if (processId == 0) {
                         return hwnd;
